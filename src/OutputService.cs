@@ -5,18 +5,6 @@ using Obdalia.ArchiveTester.Core.Extensions;
 
 namespace Obdalia.ArchiveTester.Core {
 
-    public enum LogTypes {
-        ExceptionAtDiscoverTime,
-        ExceptionAtTestTime,
-        Failed,
-        Passed,
-        NonTestable,
-        NotTested,
-        SkippedDueToTimeout,
-        SkippedOnRequest,
-        TesterNotFound
-    }
-
     internal class OutputService {
 
         private EventChannel eventChannel { get; }

@@ -1,7 +1,3 @@
-using Obdalia.ArchiveTester.Contracts.Exceptions;
-using Obdalia.ArchiveTester.Contracts.Status;
-using Obdalia.ArchiveTester.Contracts.Testers.Base;
-
 namespace Obdalia.ArchiveTester.Core.Testers
 {
     internal class ThreadedTesterRelay
