@@ -66,14 +66,14 @@ namespace Obdalia.ArchiveTester.Core.Output
 
         private string getOutputFileName(FileInfo FileInfo)
         {
-            // Flattens the full path into one file name, e.g. D:\x\y.rar becomes D--x-y.rar.log;
-            // AbstractTesterExec relies on the same rule.
-            return FileInfo.FullName.Replace(":", "-").Replace("\\", "-") + ".log";
+            // Flattens the full path into one file name, e.g. D:\x\y.rar becomes D--x-y.rar.log and
+            // /x/y.rar becomes -x-y.rar.log; AbstractTesterExec relies on the same rule.
+            return FileInfo.FullName.Replace(":", "-").Replace("\\", "-").Replace("/", "-") + ".log";
         }
 
         private string getOutputFileName(DirectoryInfo DirectoryInfo)
         {
-            return DirectoryInfo.FullName.Replace(":", "-").Replace("\\", "-") + ".log";
+            return DirectoryInfo.FullName.Replace(":", "-").Replace("\\", "-").Replace("/", "-") + ".log";
         }
 
         private string GetContent(Exception ex)

@@ -30,8 +30,9 @@ namespace Obdalia.ArchiveTester.Core.Testers
 
             string outputFileFullName = FileInfo.FullName;
             // Same naming rule as OutputService.getOutputFileName, e.g. C:\a\b.zip becomes
-            // C--a-b.zip.log, so the existence check finds logs written earlier.
-            string outputFileName = outputFileFullName.Replace(":", "-").Replace("\\", "-") + ".log";
+            // C--a-b.zip.log and /a/b.zip -a-b.zip.log, so the existence check finds logs written
+            // earlier.
+            string outputFileName = outputFileFullName.Replace(":", "-").Replace("\\", "-").Replace("/", "-") + ".log";
             // A timestamped subfolder is new on every run, so previous logs cannot be there and
             // the file is always retested.
             if (Configuration.LogSubfolderMode == LogSubfolderModes.CreateAndUseNewSubfolderForCurrentExecutionWithTimestampName || !Configuration.SkipAlreadyDone || !checkIfResultFileExists(outputFileName))
