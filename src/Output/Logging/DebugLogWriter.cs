@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Timers;
 
 namespace Obdalia.ArchiveTester.Core.Output.Logging
@@ -37,6 +38,7 @@ namespace Obdalia.ArchiveTester.Core.Output.Logging
             queues[DebugLogType].Enqueue(Message);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)] // The last tick may still run when Dispose writes.
         private void tick(Object source, ElapsedEventArgs e)
         {
             // Keys are copied so a type added by Add during the flush does not change the
@@ -73,10 +75,11 @@ namespace Obdalia.ArchiveTester.Core.Output.Logging
 
         public void Dispose()
         {
-            // Messages still queued when the writer is disposed are not flushed.
             timer.Stop();
             timer.Elapsed -= tickEventHandler;
             timer.Dispose();
+            // Writes what is still queued, so a run shorter than one tick is logged too.
+            tick(this, null);
         }
     }
 }
