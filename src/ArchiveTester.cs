@@ -34,6 +34,13 @@ namespace Obdalia.ArchiveTester.Core {
         private readonly Configuration configuration;
         private OutputService outputService;
         private EventChannel eventChannel;
+        /// <summary>
+        /// Taken by the tester threads and the hand-out loop, so registrations, counts and the end
+        /// of the run are seen by one thread at a time.
+        /// </summary>
+        private readonly object jobLock = new object();
+        private bool handingOutFiles;
+        private bool processEndedFired;
         #endregion
 
         #region Properties
@@ -189,6 +196,11 @@ namespace Obdalia.ArchiveTester.Core {
         /// starts from empty lists. This can run on a tester thread when the last test finishes.
         /// </summary>
         private void FireProcessEnded() {
+            lock (jobLock) {
+                if (processEndedFired)
+                    return;
+                processEndedFired = true;
+            }
             discoveredTestableFiles.Clear();
             discoveredNonTestableFiles.Clear();
             alreadyScannedDirectoryFullNames.Clear();
@@ -289,12 +301,9 @@ namespace Obdalia.ArchiveTester.Core {
                 r.RunningTestersCountChanged += RunningTestersCountChanged;
             return r;
         }
-        /// <summary>
-        /// Throws if called before LaunchTests has created the manager, because unlike Stop it does
-        /// not check for null.
-        /// </summary>
         public void Skip() {
-            threadedTesterManager.Skip();
+            lock (jobLock)
+                threadedTesterManager?.Skip();
         }
 
         public void Stop() {
@@ -309,6 +318,7 @@ namespace Obdalia.ArchiveTester.Core {
         }
 
         public void LaunchTests() {
+            processEndedFired = false;
             eventChannel = initEventChannel();
             outputService = new OutputService(eventChannel, configuration);
             try {
@@ -346,6 +356,7 @@ namespace Obdalia.ArchiveTester.Core {
                 }
                 FireTestingSubprocessStarted();
                 threadedTesterManager = new ThreadedTesterManager(eventChannel);
+                handingOutFiles = true;
                 // Files are handed out in discovery order. Each one waits until a tester slot is
                 // free, and Stopping is checked again after the wait because Stop may arrive while
                 // sleeping.
@@ -367,7 +378,8 @@ namespace Obdalia.ArchiveTester.Core {
                         var threadedTester = new ThreadedTester();
                         // The tester is registered before its thread starts, so the count already
                         // includes it when the callback removes it.
-                        threadedTesterManager.Add(FileInfo, threadedTester);
+                        lock (jobLock)
+                            threadedTesterManager.Add(FileInfo, threadedTester);
                         var threadedTesterTestArguments = new ThreadedTesterTestArguments(TesterManager, FileInfo);
                         threadedTester.Thread = new Thread(() => threadedTester.Test(threadedTesterTestArguments, FinishTestCallback)) {
                             IsBackground = true
@@ -380,7 +392,12 @@ namespace Obdalia.ArchiveTester.Core {
                 }
                 // Covers the case where no test was started, or all tests finished before the loop
                 // ended. Otherwise the last FinishTestCallback raises ProcessEnded.
-                if (isJobDone())
+                bool jobDone;
+                lock (jobLock) {
+                    handingOutFiles = false;
+                    jobDone = isJobDone();
+                }
+                if (jobDone)
                     FireProcessEnded();
             }
             catch (Exception ex) {
@@ -397,86 +414,90 @@ namespace Obdalia.ArchiveTester.Core {
             var testResponse = TestResponse;
             var fileInfo = FileInfo;
             var content = String.Empty;
-            threadedTesterManager.Remove(fileInfo);
-            try {
-                switch (testResponse.Result) {
-                    case TestResponse.ResultTypes.Passed:
-                        if (configuration.WriteOkResults)
-                            outputService.WriteToLog(LogTypes.Passed, fileInfo, testResponse.Output);
-                        PassedTestCount++;
-                        FireFileTreated(fileInfo);
-                        ProcessedFileCount++;
-                        if (generateDebugLogs)
-                            outputService.AddToDebugLog(DebugLogTypes.PassedFiles, fileInfo, "");
-                        break;
-                    case TestResponse.ResultTypes.Failed:
-                        outputService.WriteToLog(LogTypes.Failed, fileInfo, testResponse.GetErrorLogContent());
-                        FailedTestCount++;
-                        FireFileTreated(fileInfo);
-                        ProcessedFileCount++;
-                        if (generateDebugLogs)
-                            outputService.AddToDebugLog(DebugLogTypes.FailedFiles, fileInfo, "");
-                        break;
-                    // Output and Error are joined with a blank line between them when both are
-                    // present. Example: "x" and "y" give "x\r\n\r\ny".
-                    case TestResponse.ResultTypes.NotTested:
-                        if (testResponse.Output != null)
-                            content += testResponse.Output;
-                        if (testResponse.Error != null) {
-                            if (content != String.Empty)
-                                content += "\r\n\r\n";
-                            content += testResponse.Error;
-                        }
-                        outputService.WriteToLog(LogTypes.NotTested, fileInfo, content);
-                        NonTestedFileCount++;
-                        FireFileTreated(fileInfo);
-                        ProcessedFileCount++;
-                        if (generateDebugLogs)
-                            outputService.AddToDebugLog(DebugLogTypes.NotTestedFiles, fileInfo, "");
-                        break;
-                    // Skipped files do not raise FileTreated and do not raise ProcessedFileCount;
-                    // they are counted only through the skip counters and events.
-                    case TestResponse.ResultTypes.SkippedDueToTimeout:
-                        outputService.WriteToLog(LogTypes.SkippedDueToTimeout, fileInfo, testResponse.Output);
-                        eventChannel.FireFileTestingSkippedDueToTimeout(fileInfo, ++FileTestsSkippedDueToTimeoutCount);
-                        if (generateDebugLogs)
-                            outputService.AddToDebugLog(DebugLogTypes.SkippedDueToTimeoutFiles, fileInfo, "");
-                        break;
-                    case TestResponse.ResultTypes.SkippedOnRequest:
-                        outputService.WriteToLog(LogTypes.SkippedOnRequest, fileInfo, testResponse.Output);
-                        eventChannel.FireFileTestingSkippedOnRequest(fileInfo, ++FileTestsSkippedOnRequestCount);
-                        if (generateDebugLogs)
-                            outputService.AddToDebugLog(DebugLogTypes.SkippedOnRequestFiles, fileInfo, "");
-                        break;
-                    case TestResponse.ResultTypes.TesterNotFound:
-                        if (testResponse.Output != null)
-                            content += testResponse.Output;
-                        if (testResponse.Error != null) {
-                            if (content != String.Empty)
-                                content += "\r\n\r\n";
-                            content += testResponse.Error;
-                        }
-                        outputService.WriteToLog(LogTypes.TesterNotFound, fileInfo, content);
-                        NonTestedFileCount++;
-                        FireFileTreated(fileInfo);
-                        ProcessedFileCount++;
-                        if (generateDebugLogs)
-                            outputService.AddToDebugLog(DebugLogTypes.TesterNotFoundFiles, fileInfo, "");
-                        break;
-                    default:
-                        if (generateDebugLogs)
-                            outputService.AddToDebugLog(DebugLogTypes.Misc, fileInfo, "");
-                        break;
+            bool jobDone;
+            lock (jobLock) {
+                threadedTesterManager.Remove(fileInfo);
+                try {
+                    switch (testResponse.Result) {
+                        case TestResponse.ResultTypes.Passed:
+                            if (configuration.WriteOkResults)
+                                outputService.WriteToLog(LogTypes.Passed, fileInfo, testResponse.Output);
+                            PassedTestCount++;
+                            FireFileTreated(fileInfo);
+                            ProcessedFileCount++;
+                            if (generateDebugLogs)
+                                outputService.AddToDebugLog(DebugLogTypes.PassedFiles, fileInfo, "");
+                            break;
+                        case TestResponse.ResultTypes.Failed:
+                            outputService.WriteToLog(LogTypes.Failed, fileInfo, testResponse.GetErrorLogContent());
+                            FailedTestCount++;
+                            FireFileTreated(fileInfo);
+                            ProcessedFileCount++;
+                            if (generateDebugLogs)
+                                outputService.AddToDebugLog(DebugLogTypes.FailedFiles, fileInfo, "");
+                            break;
+                        // Output and Error are joined with a blank line between them when both are
+                        // present. Example: "x" and "y" give "x\r\n\r\ny".
+                        case TestResponse.ResultTypes.NotTested:
+                            if (testResponse.Output != null)
+                                content += testResponse.Output;
+                            if (testResponse.Error != null) {
+                                if (content != String.Empty)
+                                    content += "\r\n\r\n";
+                                content += testResponse.Error;
+                            }
+                            outputService.WriteToLog(LogTypes.NotTested, fileInfo, content);
+                            NonTestedFileCount++;
+                            FireFileTreated(fileInfo);
+                            ProcessedFileCount++;
+                            if (generateDebugLogs)
+                                outputService.AddToDebugLog(DebugLogTypes.NotTestedFiles, fileInfo, "");
+                            break;
+                        // Skipped files do not raise FileTreated and do not raise ProcessedFileCount;
+                        // they are counted only through the skip counters and events.
+                        case TestResponse.ResultTypes.SkippedDueToTimeout:
+                            outputService.WriteToLog(LogTypes.SkippedDueToTimeout, fileInfo, testResponse.Output);
+                            eventChannel.FireFileTestingSkippedDueToTimeout(fileInfo, ++FileTestsSkippedDueToTimeoutCount);
+                            if (generateDebugLogs)
+                                outputService.AddToDebugLog(DebugLogTypes.SkippedDueToTimeoutFiles, fileInfo, "");
+                            break;
+                        case TestResponse.ResultTypes.SkippedOnRequest:
+                            outputService.WriteToLog(LogTypes.SkippedOnRequest, fileInfo, testResponse.Output);
+                            eventChannel.FireFileTestingSkippedOnRequest(fileInfo, ++FileTestsSkippedOnRequestCount);
+                            if (generateDebugLogs)
+                                outputService.AddToDebugLog(DebugLogTypes.SkippedOnRequestFiles, fileInfo, "");
+                            break;
+                        case TestResponse.ResultTypes.TesterNotFound:
+                            if (testResponse.Output != null)
+                                content += testResponse.Output;
+                            if (testResponse.Error != null) {
+                                if (content != String.Empty)
+                                    content += "\r\n\r\n";
+                                content += testResponse.Error;
+                            }
+                            outputService.WriteToLog(LogTypes.TesterNotFound, fileInfo, content);
+                            NonTestedFileCount++;
+                            FireFileTreated(fileInfo);
+                            ProcessedFileCount++;
+                            if (generateDebugLogs)
+                                outputService.AddToDebugLog(DebugLogTypes.TesterNotFoundFiles, fileInfo, "");
+                            break;
+                        default:
+                            if (generateDebugLogs)
+                                outputService.AddToDebugLog(DebugLogTypes.Misc, fileInfo, "");
+                            break;
+                    }
                 }
+                catch (Exception ex) {
+                    outputService.WriteToLog(LogTypes.ExceptionAtTestTime, fileInfo, ex);
+                    if (generateDebugLogs)
+                        outputService.AddToDebugLog(DebugLogTypes.Misc, fileInfo, ex.Message + " " + ex.StackTrace);
+                }
+                jobDone = isJobDone();
             }
-            catch (Exception ex) {
-                outputService.WriteToLog(LogTypes.ExceptionAtTestTime, fileInfo, ex);
-                if (generateDebugLogs)
-                    outputService.AddToDebugLog(DebugLogTypes.Misc, fileInfo, ex.Message + " " + ex.StackTrace);
-            }
-            // Several testers can finish at the same time, so this check may run on more than one
-            // thread.
-            if (isJobDone())
+            // Only the tester that finds the loop finished and no other tester registered ends the
+            // run.
+            if (jobDone)
                 FireProcessEnded();
             return true;
         }
@@ -575,9 +596,9 @@ namespace Obdalia.ArchiveTester.Core {
         }
 
         /// <summary>
-        /// True whenever no tester is registered, including before any file has been added.
+        /// True once the hand-out loop has finished and no tester is registered.
         /// </summary>
-        private bool isJobDone() => threadedTesterManager.Count == 0;
+        private bool isJobDone() => !handingOutFiles && threadedTesterManager.Count == 0;
         #endregion
     }
 }
