@@ -38,10 +38,10 @@ namespace Obdalia.ArchiveTester.Core.Testers
                 if (checkOutput(error)) return new TestResponse(TestResponse.ResultTypes.Passed, error, error, GetType());
                 else return new TestResponse(TestResponse.ResultTypes.Failed, error, error, GetType());
             }
-            catch (ObjectDisposedException ex)
+            catch (Exception ex) when (ex is ObjectDisposedException || ex is System.IO.IOException)
             {
-                // Reading from a process that was disposed during a stop lands here, and the file
-                // is reported as skipped on request.
+                // Reading from a process whose streams were closed during a stop lands here (an
+                // IOException under Mono), and the file is reported as skipped on request.
                 ex.Ignore();
                 return new TestResponse(TestResponse.ResultTypes.SkippedOnRequest, error, error, GetType());
             }
@@ -51,9 +51,7 @@ namespace Obdalia.ArchiveTester.Core.Testers
         {
             string logToCheck;
 
-            // The path keeps its original case, so a path with "OK" or "Error" in capitals does
-            // not trigger the collision handling.
-            string fileNameLower = fileBeingTested.FullName;
+            string fileNameLower = fileBeingTested.FullName.ToLowerInvariant();
             bool fileNameContainsCheckString = fileNameLower.Contains("ok") || fileNameLower.Contains("error");
             // When the path itself contains "ok" or "error", the file name in the log would
             // satisfy the check below, so it is passed through

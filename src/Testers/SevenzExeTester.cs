@@ -48,7 +48,7 @@ namespace Obdalia.ArchiveTester.Core.Testers
                 if (checkOutput(output)) return new TestResponse(TestResponse.ResultTypes.Passed, output, error, GetType());
                 else return new TestResponse(TestResponse.ResultTypes.Failed, output, error, GetType());
             }
-            catch (ObjectDisposedException ex) // I have not been able to get rid of this exception in any other way, even when using the locks and stopping flags. So, ignoring it here...
+            catch (Exception ex) when (ex is ObjectDisposedException || ex is System.IO.IOException) // I have not been able to get rid of this exception in any other way, even when using the locks and stopping flags. So, ignoring it here...
             {
                 ex.Ignore();
                 return new TestResponse(TestResponse.ResultTypes.SkippedOnRequest, output, error, GetType());

@@ -36,7 +36,7 @@ namespace Obdalia.ArchiveTester.Core.Testers
 
                 return buildResponse(stdOutputStr, stdErrorStr);
             }
-            catch (ObjectDisposedException ex) // I have not been able to get rid of this exception in any other way, even when using the locks and stopping flags. So, ignoring it here...
+            catch (Exception ex) when (ex is ObjectDisposedException || ex is IOException) // I have not been able to get rid of this exception in any other way, even when using the locks and stopping flags. So, ignoring it here...
             {
                 ex.Ignore();
                 return new TestResponse(TestResponse.ResultTypes.SkippedOnRequest, string.Empty, string.Empty, GetType());
