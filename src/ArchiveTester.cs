@@ -194,6 +194,8 @@ namespace Obdalia.ArchiveTester.Core {
         /// <summary>
         /// Clears the discovery state before raising ProcessEnded, so a later LaunchTests call
         /// starts from empty lists. This can run on a tester thread when the last test finishes.
+        /// Only its first call in a LaunchTests does anything, whichever of discovery, Stop, the
+        /// hand-out loop or the last tester makes it.
         /// </summary>
         private void FireProcessEnded() {
             lock (jobLock) {
