@@ -100,9 +100,30 @@ namespace ArchiveTester.Core.Tests {
         /// An executable script that stands for 7z: it sleeps 5 s on a file whose name holds
         /// "slowfile", then hands every file to the real 7z.
         /// </summary>
-        public string SlowSevenZip() {
-            string path = Path.Combine(Root, "slow7z");
-            File.WriteAllText(path, "#!/bin/sh\ncase \"$*\" in *slowfile*) sleep 5;; esac\nexec /usr/bin/7z \"$@\"\n");
+        public string SlowSevenZip() => Script("slow7z", "case \"$*\" in *slowfile*) sleep 5;; esac\nexec /usr/bin/7z \"$@\"\n");
+
+        /// <summary>
+        /// An archive made by 7z (the type follows the extension) holding 3000 small files.
+        /// </summary>
+        public string ManyFilesArchive(string RelativePath) {
+            string content = Path.Combine(Root, "many");
+            Directory.CreateDirectory(content);
+            for (int i = 0; i < 3000; i++)
+                File.WriteAllText(Path.Combine(content, "file_with_a_rather_long_name_number_" + i + ".txt"), i.ToString());
+            string path = Path.Combine(In, RelativePath);
+            Tool("/usr/bin/7z", "a \"" + path + "\" \"" + content + "\"");
+            return path;
+        }
+
+        /// <summary>
+        /// An executable script that stands for a 7z that names every file it tests on standard
+        /// output: it hands every file to the real 7z with -bb1.
+        /// </summary>
+        public string ListingSevenZip() => Script("listing7z", "exec /usr/bin/7z \"$@\" -bb1\n");
+
+        private string Script(string Name, string Text) {
+            string path = Path.Combine(Root, Name);
+            File.WriteAllText(path, "#!/bin/sh\n" + Text);
             Tool("/bin/chmod", "+x \"" + path + "\"");
             return path;
         }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 
@@ -21,6 +22,18 @@ namespace ArchiveTester.Core.Tests {
                 string log = File.ReadAllText(folder.Log("Failed", damaged));
                 Assert.StartsWith("ERROR", log);
                 Assert.Contains("Testing archive: " + damaged, log);
+            }
+        }
+
+        [Fact]
+        public void SevenZipPassesAnArchiveWhoseTestListsMoreThanAPipeHolds() {
+            using (var folder = new Folder()) {
+                string archive = folder.ManyFilesArchive("many.7z");
+
+                var run = new Run(folder.Out, new[] { archive }, SevenZip: folder.ListingSevenZip(), Timeout: TimeSpan.FromSeconds(20)).Launch();
+
+                Assert.Equal(1UL, run.Tester.PassedTestCount);
+                Assert.True(new FileInfo(folder.Log("Passed", archive)).Length > 65536);
             }
         }
 

@@ -26,7 +26,7 @@ namespace Obdalia.ArchiveTester.Core.Testers
         {
             // A request to skip or stop returns at once, before any process is started.
             if (skippingOnRequest) return new TestResponse(TestResponse.ResultTypes.SkippedOnRequest, _skippingOnRequestMessage, String.Empty, GetType());
-            if (stopping) return new TestResponse(TestResponse.ResultTypes.SkippedDueToTimeout, _skippingOnRequestMessage, String.Empty, GetType());
+            if (stopping) return new TestResponse(TestResponse.ResultTypes.SkippedOnRequest, _stoppingOnRequestMessage, String.Empty, GetType());
 
             string outputFileFullName = FileInfo.FullName;
             // Same naming rule as OutputService.getOutputFileName, e.g. C:\a\b.zip becomes

@@ -33,9 +33,11 @@ namespace Obdalia.ArchiveTester.Core.Testers
 
             try
             {
-                // Standard error is read to the end before standard output is read.
+                // Standard output is read in the background while standard error is read here, so a
+                // full pipe on either stream cannot block the tool.
+                var outputReading = process.StandardOutput.ReadToEndAsync();
                 error = process.StandardError.ReadToEnd();
-                output = process.StandardOutput.ReadToEnd();
+                output = outputReading.GetAwaiter().GetResult();
 
                 if (skippingDueToTimeout) return new TestResponse(TestResponse.ResultTypes.SkippedDueToTimeout, output, error, GetType());
                 if (skippingOnRequest) return new TestResponse(TestResponse.ResultTypes.SkippedOnRequest, output, error, GetType());

@@ -30,20 +30,20 @@ namespace Obdalia.ArchiveTester.Core.Testers
 
         public void Add(FileInfo fileInfo, ThreadedTester threadedTester)
         {
-            threadedTesters.Add(fileInfo, threadedTester);
+            lock (threadedTesters) threadedTesters.Add(fileInfo, threadedTester);
             FireRunningTestersCountChanged();
         }
 
         public void Remove(FileInfo fileInfo)
         {
             // Removing a missing key still fires the count event.
-            if (threadedTesters.Keys.Contains(fileInfo)) threadedTesters.Remove(fileInfo);
+            lock (threadedTesters) if (threadedTesters.Keys.Contains(fileInfo)) threadedTesters.Remove(fileInfo);
             FireRunningTestersCountChanged();
         }
 
         private void Remove(KeyValuePair<FileInfo, ThreadedTester> item)
         {
-            threadedTesters.Remove(item);
+            lock (threadedTesters) threadedTesters.Remove(item);
             FireRunningTestersCountChanged();
         }
 
@@ -53,7 +53,8 @@ namespace Obdalia.ArchiveTester.Core.Testers
         /// </summary>
         public void Skip()
         {
-            var currentKeysValuePairs = threadedTesters.ToArray();
+            KeyValuePair<FileInfo, ThreadedTester>[] currentKeysValuePairs;
+            lock (threadedTesters) currentKeysValuePairs = threadedTesters.ToArray();
             for (int h = currentKeysValuePairs.Length - 1; h >= 0; h--)
             {
                 KeyValuePair<FileInfo, ThreadedTester> item;
@@ -83,13 +84,14 @@ namespace Obdalia.ArchiveTester.Core.Testers
 
         private void threadedStop(Action ProcessEndedCallback)
         {
-            // Repeats until empty, since testers may be added while stopping; exceptions from
-            // concurrent changes are swallowed and the pass retried.
+            // Repeats until empty, since testers may be added while stopping; an exception from
+            // a tester's Stop is swallowed and the pass retried.
             while (threadedTesters.Count > 0)
             {
                 try
                 {
-                    var currentKeysValuePairs = threadedTesters.ToArray();
+                    KeyValuePair<FileInfo, ThreadedTester>[] currentKeysValuePairs;
+                    lock (threadedTesters) currentKeysValuePairs = threadedTesters.ToArray();
                     for (int h = currentKeysValuePairs.Length - 1; h >= 0; h--)
                     {
                         var item = currentKeysValuePairs[h];
@@ -101,12 +103,12 @@ namespace Obdalia.ArchiveTester.Core.Testers
                 }
                 catch { }
             }
-            threadedTesters.Clear();
+            lock (threadedTesters) threadedTesters.Clear();
             FireRunningTestersCountChanged();
 
             while (threadedTesters.Count > 0)
             {
-                threadedStop(ProcessEndedCallback);
+                threadedStop(() => { }); // The callback is left to this call, so it runs once.
                 Thread.Sleep(50);
             }
 

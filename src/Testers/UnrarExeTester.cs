@@ -31,8 +31,11 @@ namespace Obdalia.ArchiveTester.Core.Testers
 
             try
             {
+                // Standard error is read in the background while standard output is read here, so a
+                // full pipe on either stream cannot block the tool.
+                var errorReading = standardError.ReadToEndAsync();
                 string stdOutputStr = standardOutput.ReadToEnd();
-                string stdErrorStr = standardError.ReadToEnd();
+                string stdErrorStr = errorReading.GetAwaiter().GetResult();
 
                 return buildResponse(stdOutputStr, stdErrorStr);
             }

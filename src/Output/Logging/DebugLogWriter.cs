@@ -30,10 +30,10 @@ namespace Obdalia.ArchiveTester.Core.Output.Logging
             timer.Start();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)] // The timer thread's tick empties the queues.
         public void Add(DebugLogTypes DebugLogType, string Message)
         {
-            // Each type gets its own queue on first use; the queues are shared with the timer
-            // thread without a lock.
+            // Each type gets its own queue on first use.
             if (!queues.Keys.Contains(DebugLogType)) queues.Add(DebugLogType, new Queue<string>());
             queues[DebugLogType].Enqueue(Message);
         }
