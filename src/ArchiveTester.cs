@@ -330,7 +330,6 @@ namespace Obdalia.ArchiveTester.Core {
                     FireProcessEnded();
                     return;
                 }
-                var RConfiguration = configuration.RuntimeConfiguration; //if no RuntimeConfiguration, this raises a TargetedArchiveNotSetException
                 discoveredTestableFiles.Clear();
                 discoveredNonTestableFiles.Clear();
                 alreadyScannedDirectoryFullNames.Clear();
@@ -413,87 +412,85 @@ namespace Obdalia.ArchiveTester.Core {
         /// isJobDone can see zero once the last tester reports back.
         /// </summary>
         internal bool FinishTestCallback(FileInfo FileInfo, TestResponse TestResponse) {
-            var testResponse = TestResponse;
-            var fileInfo = FileInfo;
             var content = String.Empty;
             bool jobDone;
             lock (jobLock) {
-                threadedTesterManager.Remove(fileInfo);
+                threadedTesterManager.Remove(FileInfo);
                 try {
-                    switch (testResponse.Result) {
+                    switch (TestResponse.Result) {
                         case TestResponse.ResultTypes.Passed:
                             if (configuration.WriteOkResults)
-                                outputService.WriteToLog(LogTypes.Passed, fileInfo, testResponse.Output);
+                                outputService.WriteToLog(LogTypes.Passed, FileInfo, TestResponse.Output);
                             PassedTestCount++;
-                            FireFileTreated(fileInfo);
+                            FireFileTreated(FileInfo);
                             ProcessedFileCount++;
                             if (generateDebugLogs)
-                                outputService.AddToDebugLog(DebugLogTypes.PassedFiles, fileInfo, "");
+                                outputService.AddToDebugLog(DebugLogTypes.PassedFiles, FileInfo, "");
                             break;
                         case TestResponse.ResultTypes.Failed:
-                            outputService.WriteToLog(LogTypes.Failed, fileInfo, testResponse.GetErrorLogContent());
+                            outputService.WriteToLog(LogTypes.Failed, FileInfo, TestResponse.GetErrorLogContent());
                             FailedTestCount++;
-                            FireFileTreated(fileInfo);
+                            FireFileTreated(FileInfo);
                             ProcessedFileCount++;
                             if (generateDebugLogs)
-                                outputService.AddToDebugLog(DebugLogTypes.FailedFiles, fileInfo, "");
+                                outputService.AddToDebugLog(DebugLogTypes.FailedFiles, FileInfo, "");
                             break;
                         // Output and Error are joined with a blank line between them when both are
                         // present. Example: "x" and "y" give "x\r\n\r\ny".
                         case TestResponse.ResultTypes.NotTested:
-                            if (testResponse.Output != null)
-                                content += testResponse.Output;
-                            if (testResponse.Error != null) {
+                            if (TestResponse.Output != null)
+                                content += TestResponse.Output;
+                            if (TestResponse.Error != null) {
                                 if (content != String.Empty)
                                     content += "\r\n\r\n";
-                                content += testResponse.Error;
+                                content += TestResponse.Error;
                             }
-                            outputService.WriteToLog(LogTypes.NotTested, fileInfo, content);
+                            outputService.WriteToLog(LogTypes.NotTested, FileInfo, content);
                             NonTestedFileCount++;
-                            FireFileTreated(fileInfo);
+                            FireFileTreated(FileInfo);
                             ProcessedFileCount++;
                             if (generateDebugLogs)
-                                outputService.AddToDebugLog(DebugLogTypes.NotTestedFiles, fileInfo, "");
+                                outputService.AddToDebugLog(DebugLogTypes.NotTestedFiles, FileInfo, "");
                             break;
                         // Skipped files do not raise FileTreated and do not raise ProcessedFileCount;
                         // they are counted only through the skip counters and events.
                         case TestResponse.ResultTypes.SkippedDueToTimeout:
-                            outputService.WriteToLog(LogTypes.SkippedDueToTimeout, fileInfo, testResponse.Output);
-                            eventChannel.FireFileTestingSkippedDueToTimeout(fileInfo, ++FileTestsSkippedDueToTimeoutCount);
+                            outputService.WriteToLog(LogTypes.SkippedDueToTimeout, FileInfo, TestResponse.Output);
+                            eventChannel.FireFileTestingSkippedDueToTimeout(FileInfo, ++FileTestsSkippedDueToTimeoutCount);
                             if (generateDebugLogs)
-                                outputService.AddToDebugLog(DebugLogTypes.SkippedDueToTimeoutFiles, fileInfo, "");
+                                outputService.AddToDebugLog(DebugLogTypes.SkippedDueToTimeoutFiles, FileInfo, "");
                             break;
                         case TestResponse.ResultTypes.SkippedOnRequest:
-                            outputService.WriteToLog(LogTypes.SkippedOnRequest, fileInfo, testResponse.Output);
-                            eventChannel.FireFileTestingSkippedOnRequest(fileInfo, ++FileTestsSkippedOnRequestCount);
+                            outputService.WriteToLog(LogTypes.SkippedOnRequest, FileInfo, TestResponse.Output);
+                            eventChannel.FireFileTestingSkippedOnRequest(FileInfo, ++FileTestsSkippedOnRequestCount);
                             if (generateDebugLogs)
-                                outputService.AddToDebugLog(DebugLogTypes.SkippedOnRequestFiles, fileInfo, "");
+                                outputService.AddToDebugLog(DebugLogTypes.SkippedOnRequestFiles, FileInfo, "");
                             break;
                         case TestResponse.ResultTypes.TesterNotFound:
-                            if (testResponse.Output != null)
-                                content += testResponse.Output;
-                            if (testResponse.Error != null) {
+                            if (TestResponse.Output != null)
+                                content += TestResponse.Output;
+                            if (TestResponse.Error != null) {
                                 if (content != String.Empty)
                                     content += "\r\n\r\n";
-                                content += testResponse.Error;
+                                content += TestResponse.Error;
                             }
-                            outputService.WriteToLog(LogTypes.TesterNotFound, fileInfo, content);
+                            outputService.WriteToLog(LogTypes.TesterNotFound, FileInfo, content);
                             NonTestedFileCount++;
-                            FireFileTreated(fileInfo);
+                            FireFileTreated(FileInfo);
                             ProcessedFileCount++;
                             if (generateDebugLogs)
-                                outputService.AddToDebugLog(DebugLogTypes.TesterNotFoundFiles, fileInfo, "");
+                                outputService.AddToDebugLog(DebugLogTypes.TesterNotFoundFiles, FileInfo, "");
                             break;
                         default:
                             if (generateDebugLogs)
-                                outputService.AddToDebugLog(DebugLogTypes.Misc, fileInfo, "");
+                                outputService.AddToDebugLog(DebugLogTypes.Misc, FileInfo, "");
                             break;
                     }
                 }
                 catch (Exception ex) {
-                    outputService.WriteToLog(LogTypes.ExceptionAtTestTime, fileInfo, ex);
+                    outputService.WriteToLog(LogTypes.ExceptionAtTestTime, FileInfo, ex);
                     if (generateDebugLogs)
-                        outputService.AddToDebugLog(DebugLogTypes.Misc, fileInfo, ex.Message + " " + ex.StackTrace);
+                        outputService.AddToDebugLog(DebugLogTypes.Misc, FileInfo, ex.Message + " " + ex.StackTrace);
                 }
                 jobDone = isJobDone();
             }
@@ -539,7 +536,6 @@ namespace Obdalia.ArchiveTester.Core {
                 return;
             }
             catch (System.Exception ex) {
-                ex?.GetType();
                 outputService.WriteToLog(LogTypes.ExceptionAtDiscoverTime, directoryInfo, ex);
                 throw ex;
             }
@@ -560,7 +556,6 @@ namespace Obdalia.ArchiveTester.Core {
 
         private void discoverFile(FileInfo fileInfo, ArchiveTypes?[] TestableTypes) {
             FileExtensions? FileExtension = Models.FileExtension.GetFileExtension(fileInfo.Name);
-            string fullname = fileInfo.FullName;
             if (alreadyScannedFilesFullNames.Contains(fileInfo)) {
                 return;
             }
@@ -576,7 +571,7 @@ namespace Obdalia.ArchiveTester.Core {
             }
             else
                 if (FileExtension == Models.FileExtensions.zZeroOne || FileExtension == Models.FileExtensions.rZeroOne)
-                ignore = FileType.IsNonFirstVolumeOfMultivolumeLetterNumber(fullname);
+                ignore = FileType.IsNonFirstVolumeOfMultivolumeLetterNumber(fileInfo.FullName);
             if (!ignore && FileExtension.HasValue && TestableTypes.Contains(ArchiveType.GetArchiveType(FileExtension))) {
                 discoveredTestableFiles.Add(fileInfo);
                 TestableFireFileDiscovered(fileInfo);

@@ -53,7 +53,6 @@ namespace Obdalia.ArchiveTester.Core.Testers {
 
         #region Methods
         protected bool checkIfResultFileExists(string ResultFileName) {
-            var OutputService = this.OutputService;
             return File.Exists(OutputService.OutputPassed + ResultFileName) || File.Exists(OutputService.OutputFailed + ResultFileName);
         }
 
