@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using Obdalia.ArchiveTester.Core.Extensions;
 using Obdalia.ArchiveTester.Core.Output;
 
@@ -76,7 +75,7 @@ namespace Obdalia.ArchiveTester.Core.Testers
             // one element.
             string lastLine = lines[lines.Length - 1];
 
-            if (new string[] { checkPhraseForSuccess }.Contains(lastLine))
+            if (lastLine == checkPhraseForSuccess)
                 return TestResponse.ResultTypes.Passed;
 
             // The original Log is searched here, not logToCheck, and the comparison ignores case.
