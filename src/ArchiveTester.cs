@@ -217,7 +217,7 @@ namespace Obdalia.ArchiveTester.Core {
         #region TestableFileDiscovered
         public delegate void TestableFileDiscoveredEventHandler(FileInfo testableFile);
         public event TestableFileDiscoveredEventHandler TestableFileDiscovered;
-        private void TestableFireFileDiscovered(FileInfo testableFile) {
+        private void FireTestableFileDiscovered(FileInfo testableFile) {
             if (TestableFileDiscovered != null)
                 TestableFileDiscovered(testableFile);
         }
@@ -226,7 +226,7 @@ namespace Obdalia.ArchiveTester.Core {
         #region NonTestableFileDiscovered
         public delegate void NonTestableFileDiscoveredEventHandler(FileInfo nonTestableFile);
         public event NonTestableFileDiscoveredEventHandler NonTestableFileDiscovered;
-        private void NonTestableFireFileDiscovered(FileInfo nonTestableFile) {
+        private void FireNonTestableFileDiscovered(FileInfo nonTestableFile) {
             if (NonTestableFileDiscovered != null)
                 NonTestableFileDiscovered(nonTestableFile);
         }
@@ -574,13 +574,13 @@ namespace Obdalia.ArchiveTester.Core {
                 ignore = FileType.IsNonFirstVolumeOfMultivolumeLetterNumber(fileInfo.FullName);
             if (!ignore && FileExtension.HasValue && TestableTypes.Contains(ArchiveType.GetArchiveType(FileExtension))) {
                 discoveredTestableFiles.Add(fileInfo);
-                TestableFireFileDiscovered(fileInfo);
+                FireTestableFileDiscovered(fileInfo);
                 TestableFileCount++;
                 if (generateDebugLogs)
                     outputService.AddToDebugLog(DebugLogTypes.DiscoveredTestableFiles, fileInfo, "");
             }
             else {
-                NonTestableFireFileDiscovered(fileInfo);
+                FireNonTestableFileDiscovered(fileInfo);
                 discoveredNonTestableFiles.Add(fileInfo);
                 NonTestableFileCount++;
                 outputService.WriteToLog(LogTypes.NonTestable, fileInfo, fileInfo.FullName);
