@@ -10,9 +10,9 @@ namespace Obdalia.ArchiveTester.Core
     {
         public delegate void ExceptionLoggedEventHandler(Output.Logging.LogTypes LogType, Exception Exception);
 
-        public delegate void FileTestingSkippedDueToTimeoutEventHandler(System.IO.FileInfo Exception, ulong fileCount);
+        public delegate void FileTestingSkippedDueToTimeoutEventHandler(System.IO.FileInfo File, ulong fileCount);
 
-        public delegate void FileTestingSkippedOnRequestEventHandler(System.IO.FileInfo Exception, ulong fileCount);
+        public delegate void FileTestingSkippedOnRequestEventHandler(System.IO.FileInfo File, ulong fileCount);
 
         public delegate void CouldNotWriteEventHandler(Output.Logging.LogTypes LogType, string Path, string Content, object ItemBeingLogged, Exception Exception);
 
