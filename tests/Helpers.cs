@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Obdalia.ArchiveTester.Core;
+using Obdalia.ArchiveTester.Core.Output;
 using Xunit;
 
 namespace ArchiveTester.Core.Tests {
@@ -168,7 +169,7 @@ namespace ArchiveTester.Core.Tests {
         public int ProcessEndedCount;
         private readonly ManualResetEvent ended = new ManualResetEvent(false);
 
-        public Run(string Out, string[] Paths, uint Threads = 2, string SevenZip = "/usr/bin/7z", string Flac = "/usr/bin/flac", byte LogSubfolderMode = 0, string TimestampFormat = null, bool Utc = false, string CustomFolder = null, bool SkipAlreadyDone = false, bool WriteOkResults = true, TimeSpan? Timeout = null, string[] FoldersToBeExcluded = null, string[] FilesToBeExcluded = null, string[] FoldersToSkip = null, bool TryTestingExe = false, bool Debug = false) {
+        public Run(string Out, string[] Paths, uint Threads = 2, string SevenZip = "/usr/bin/7z", string Flac = "/usr/bin/flac", byte LogSubfolderMode = LogSubfolderModes.DoNot_create_or_use_folder, string TimestampFormat = null, bool Utc = false, string CustomFolder = null, bool SkipAlreadyDone = false, bool WriteOkResults = true, TimeSpan? Timeout = null, string[] FoldersToBeExcluded = null, string[] FilesToBeExcluded = null, string[] FoldersToSkip = null, bool TryTestingExe = false, bool Debug = false) {
             Tester = new Obdalia.ArchiveTester.Core.ArchiveTester(new Configuration(Paths, FoldersToBeExcluded ?? new string[0], FilesToBeExcluded ?? new string[0], Out, Flac, Threads, "/usr/bin/unrar", SevenZip, LogSubfolderMode, TimestampFormat, Utc, CustomFolder, SkipAlreadyDone, WriteOkResults, Timeout, FoldersToSkip ?? new string[0], TryTestingExe, Debug));
             Tester.TestableFileDiscovered += File => Add(Testable, File.FullName);
             Tester.NonTestableFileDiscovered += File => Add(NonTestable, File.FullName);
